@@ -27,49 +27,7 @@ namespace VallaLio.Business.Etl.Service.EtlOperation
 
         public ICollection<EtlOperationDto> GetActiveOperations()
         {
-            // Materialises every level with ToList so the returned DTOs hold no deferred queries
-            // against the shared context.
-            return (from o in new EtlOperationService(GetContext()).GetActiveOperations()
-                    select new EtlOperationDto()
-                    {
-                        Id = o.Id,
-                        ActivatedDate = o.ActivatedDate,
-                        Config = (o.Config != null) ? new EtlOperationConfigDto()
-                        {
-                            FullTable = o.Config.FullTable,
-                            BatchSize = o.Config.BatchSize,
-                            SetSize = o.Config.SetSize,
-                            FromQuery = o.Config.FromQuery,
-                            InputConnStr = o.Config.InputConnStr,
-                            Mappings = o.Config.Mappings,
-                            OutputConnStr = o.Config.OutputConnStr,
-                            ToTable = o.Config.ToTable,
-                            DeleteFirst = o.Config.DeleteFirst,
-                            IdLimits=o.Config.IdLimits
-                        } : null,
-                        CreatedDate = o.CreatedDate,
-                        DeactivatedDate = o.DeactivatedDate,
-                        DeactivatedNote = o.DeactivatedNote,
-                        FirstRun = o.FirstRun,
-                        Name = o.Name,
-                        OperationStartDay = o.OperationStartDay,
-                        ValidSinceDate = o.ValidSinceDate,
-                        ValidToDate = o.ValidToDate,
-                        Executions = o.Executions?.Select(e => new EtlOperationExecutionDto()
-                        {
-                            Completed = e.Completed,
-                            Logs = e.Logs?.Select(l => new EtlOperationExecutionLogDto()
-                            {
-                                Id = l.Id,
-                                Status = l.Status,
-                                StatusMessage = l.StatusMessage,
-                                BatchOffset = l.BatchOffset,
-                                RowOffset = l.RowOffset,
-                                LastRun = l.LastRun,
-                                SetOffset = l.SetOffset
-                            }).ToList()
-                        }).ToList()
-                    }).ToList();
+            return new EtlOperationService(GetContext()).GetActiveOperations().Select(o => EtlOperationAdapter.ToDto(o)).ToList();
         }
 
         /// <summary>
@@ -85,7 +43,7 @@ namespace VallaLio.Business.Etl.Service.EtlOperation
             // Creates the context lazily on first use and caches it in the property, so every call
             // on this instance shares one context unless a caller assigned EtlOperationCtx
             // beforehand.
-            return EtlOperationCtx ?? (EtlOperationCtx = new EtlContext());
+            return EtlOperationCtx ?? (EtlOperationCtx = new Data.Context.EtlContext());
         }
     }
 }
