@@ -41,8 +41,7 @@ namespace VallaLio.Business.Etl.Service.EtlContext
 
     public void ExecuteOperation(EtlOperationDto operation, System.Func<IRow, object, RowOperation> rowOpFunc)
     {
-      var service = new EtlOperationService(EtlCtx);
-      service.ExecuteOperation(operation, rowOpFunc);
+      new EtlOperationService(EtlCtx).ExecuteOperation(operation, rowOpFunc);
     }
   }
 }
